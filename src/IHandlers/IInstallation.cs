@@ -1,0 +1,11 @@
+using UnityEngine;
+namespace IHandlers
+{
+    /// <summary>
+    /// Setup hook for a placed installation.
+    /// </summary>
+    public interface IInstallation
+    {
+        void InstallInit();
+    }
+}

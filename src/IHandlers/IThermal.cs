@@ -1,0 +1,10 @@
+namespace IHandlers
+{
+    /// <summary>
+    /// Exposes a thermal value to other objects.
+    /// </summary>
+    public interface IThermal
+    {
+        float getOtherThermal();
+    }
+}
