@@ -141,7 +141,7 @@ namespace mGameSystem.mCamera
         //基于目前状态计算相机位置
         private void CalCameraPos()
         {
-            if (state == CameraState.FixedTarget)
+            if (state == CameraState.Freeze)
             {
                 //fixed状态，相机位置由外面决定
                 return;
