@@ -385,6 +385,9 @@ namespace mGame
         }
         public void GoNextLevel()
         {
+            // Blocks changes from the moment the level is won, so the rest of a burst or another
+            // bubble cannot win it again; LoadLevel's start freeze lifts the block.
+            levelEnable = false;
             // The index advances before the bounds check. After the last level nothing loads and
             // currentLevel stays the finished level.
             curLevIdx++;
@@ -547,7 +550,7 @@ namespace mGame
 
         public void ChangeBlockByType(Vector2Int pos, Block oldB, Block newB)
         {
-            // Ignored during level loading and the start freeze.
+            // Ignored during level loading, the start freeze and once the level is won.
             if (!levelEnable)
             {
                 return;
@@ -561,7 +564,8 @@ namespace mGame
                 blockCount[oldB]--;
                 DoAward(newB);
                 ChangeBlock(pos, newB);
-                // Runs after every change, so the level can end in the middle of a burst pattern.
+                // Runs after every change, so the level can end in the middle of a burst pattern;
+                // the rest of that pattern then changes nothing.
                 CheckSuccess();
             }
         }
