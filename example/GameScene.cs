@@ -22,7 +22,7 @@ public class GameScene
 
     public readonly MGameManager manager;
     public readonly CameraCtrl cameraCtrl;
-    public readonly CamMouseMove panel;
+    readonly CamMouseMove panel;
     public readonly MusicPack music;
 
     public GameScene(string levelsText)
@@ -187,7 +187,7 @@ public class GameScene
     /// <summary>
     /// Cell x of row y lies at world (x, 0, -y), which the screen shows at (x, -y).
     /// </summary>
-    public static void MoveMouse(float x, float y) => Input.mousePosition = new Vector3(x, -y, 0);
+    static void MoveMouse(float x, float y) => Input.mousePosition = new Vector3(x, -y, 0);
 
     /// <summary>
     /// The level, money, desert left, selection, camera target, music, and the map as its tile

@@ -228,6 +228,7 @@ public class JobTests
         Assert.True(target.position.x > 2.4f);
         scene.Run("pan off");
         var stopped = target.position;
+        scene.Run("mouse -20 1");
         scene.Run("wait 1");
         Assert.Equal(stopped, target.position);
     }
@@ -245,9 +246,9 @@ public class JobTests
         scene.Run("wait 2");
         Near(new Vector3(6, 10, -10), cam.theCameraRoot.position);
         cam.ChangeCameraState(CameraState.Freeze);
-        cam.target.position = Vector3.zero;
+        cam.AddCameraPos(new Vector3(0, 5, 0));
         scene.Run("wait 1");
-        Near(new Vector3(6, 10, -10), cam.theCameraRoot.position);
+        Near(new Vector3(6, 15, -10), cam.theCameraRoot.position);
         cam.ChangeCameraState(CameraState.FollowForeSee);
         cam.target.position = new Vector3(4, 0, 0);
         cam.DoShake(3, 0.5f);
@@ -265,7 +266,7 @@ public class JobTests
         scene.music.clips = new[] { AudioClip.Create("Short", 4410, 1, 44100, false) };
         scene.Run("wait 0.02");
         Assert.True(player.isPlaying);
-        scene.Run("wait 0.1");
+        scene.Run("wait 0.2");
         Assert.True(player.isPlaying);
     }
 }
