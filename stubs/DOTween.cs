@@ -155,7 +155,7 @@ namespace DG.Tweening
         /// <summary>
         /// Stops the target's tweens without calling OnComplete.
         /// </summary>
-        public static int DOKill(this Component target, bool complete = false) =>
+        public static int DOKill(this Component target) =>
             DOTween.active.RemoveAll(t => ReferenceEquals(t.target, target));
 
         public static Tweener DOMove(this Transform t, Vector3 end, float duration) =>

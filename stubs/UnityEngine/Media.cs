@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's audio, curves, renderers, events, UI pointer events, VFX Graph
 // and SRP's SerializedDictionary. A plain stand-in: nothing is heard or drawn.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
