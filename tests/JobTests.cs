@@ -135,6 +135,12 @@ public class JobTests
         Assert.True(onDesert.gameObject.activeSelf);
         scene.Run("wait 1");
         Assert.False(onDesert.gameObject.activeSelf);
+        scene.manager.mapBuffer.dirt = null;
+        scene.Run("key R");
+        scene.Run("wait 3.1");
+        Bubble(scene, 3, 0, life: 0.01f);
+        scene.Run("wait 0.1");
+        Assert.Equal((Block.Tree, Block.GreenTown), (At(scene, 4, 0), At(scene, 2, 0)));
     }
 
     [Fact]

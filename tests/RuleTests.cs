@@ -56,6 +56,9 @@ public class RuleTests
         unit.VelFixedUpdate();
         Assert.Equal(0.8f, unit._nowInputRate, 4);
         Assert.Equal((1, 0), (unit.inputDampSrcAdd.Count, unit.inputDampSrcMul.Count));
+        Object.Destroy(b);
+        unit.VelFixedUpdate();
+        Assert.Equal(1f, unit._nowInputRate, 4);
     }
 
     [Fact]

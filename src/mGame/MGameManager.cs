@@ -476,6 +476,7 @@ namespace mGame
                 item.Value.GetComponent<BlockBase>().OnDisable();
             }
             mapBlocks.Clear();
+            blockBuffer.Clear();
 
             foreach (var item in winds)
             {
@@ -525,6 +526,7 @@ namespace mGame
             if (mapBlocks.ContainsKey(idx))
             {
                 mapBlocks[idx].GetComponent<BlockBase>().OnDisable();
+                blockBuffer.Remove(mapBlocks[idx]);
                 mapBlocks.Remove(idx);
                 return true;
             }
@@ -560,8 +562,11 @@ namespace mGame
             if (GetBlock(pos) == oldB)
             {
                 // The old type is decremented here, and GenBlock increments the new type, so the
-                // totals stay balanced.
-                blockCount[oldB]--;
+                // totals stay balanced. A type with no prefab was never counted.
+                if (blockCount.ContainsKey(oldB))
+                {
+                    blockCount[oldB]--;
+                }
                 DoAward(newB);
                 ChangeBlock(pos, newB);
                 // Runs after every change, so the level can end in the middle of a burst pattern;

@@ -177,9 +177,8 @@ namespace mPS
             // Iterates backwards so RemoveAt keeps the remaining indices valid.
             for (int i = inputDampSrcAdd.Count - 1; i >= 0; i--)
             {
-                // Sources that are deactivated are dropped; destroyed ones fail the first test and
-                // keep contributing.
-                if (inputDampSrcAdd[i] && (inputDampSrcAdd[i].activeSelf) == false)
+                // Sources that are deactivated or destroyed are dropped.
+                if (!inputDampSrcAdd[i] || (inputDampSrcAdd[i].activeSelf) == false)
                 {
                     inputDampSrcAdd.RemoveAt(i);
                     inputDampRateAdd.RemoveAt(i);
@@ -192,7 +191,7 @@ namespace mPS
             nowInputRateMul = 1f;
             for (int i = inputDampSrcMul.Count - 1; i >= 0; i--)
             {
-                if (inputDampSrcMul[i] && (inputDampSrcMul[i].activeSelf) == false)
+                if (!inputDampSrcMul[i] || (inputDampSrcMul[i].activeSelf) == false)
                 {
                     inputDampSrcMul.RemoveAt(i);
                     inputDampRateMul.RemoveAt(i);
