@@ -91,7 +91,7 @@ public class RuleTests
         var slow = Bubble(scene, 0, 1, new Vector3(5, 0, 0));
         Bubble(scene, 1, 1, new Vector3(-5, 0, 0));
         var throughProxy = Bubble(scene, 0, 2, new Vector3(20, 0, 0));
-        var proxy = new GameObject("Proxy").AddComponent<FlayerVel_Iveclocity>();
+        var proxy = new GameObject("Proxy").AddComponent<FlayerVel_IVelocity>();
         proxy.transform.position = new Vector3(1.5f, 0, -2);
         proxy.gameObject.AddComponent<BoxCollider>();
         proxy.velUnit = Unit();

@@ -10,7 +10,7 @@ namespace mPS
     /// <summary>
     /// Exposes another object's velocity unit through IVelocity, e.g. on a child collider.
     /// </summary>
-    public class FlayerVel_Iveclocity : MonoBehaviour, IVelocity
+    public class FlayerVel_IVelocity : MonoBehaviour, IVelocity
     {
         public FlayerVelUnit velUnit;
         public float getOtherMass()
