@@ -17,14 +17,14 @@ namespace mGame
 
         private void OnTriggerEnter(Collider other)
         {
-            if (other.TryGetComponent<FlayerVelUnit>(out var velUint))
+            if (other.TryGetComponent<FlayerVelUnit>(out var velUnit))
             {
-                velUint.transform
+                velUnit.transform
                     .DOMove(resetPos.position, resetTime).SetEase(Ease.OutCubic)
                     .OnComplete(() => {
                         // The impulse is applied only after the tween ends, so the tween is not
                         // fighting the new velocity. A zero transDir gives a zero impulse.
-                        velUint.SetImpulseVelocityOverWrite(transDir.normalized * transPower);
+                        velUnit.SetImpulseVelocityOverWrite(transDir.normalized * transPower);
                         }
                     );
             }

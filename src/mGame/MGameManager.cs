@@ -239,7 +239,7 @@ namespace mGame
                 4 => "Bubble Burster",
                 _ => "None"
             };
-            var child = isSelecting switch
+            var list = isSelecting switch
             {
                 1 => bubbleGenType,
                 2 => bubbleTransType,
@@ -247,12 +247,12 @@ namespace mGame
                 4 => bubbleBursterType,
                 _ => bubbleEmpty
             };
-            var limitturtle = "Valid On\n";
-            for (int i = 0; i < child.Count; i++)
+            var validOnText = "Valid On\n";
+            for (int i = 0; i < list.Count; i++)
             {
-                limitturtle += child[i].ToString() + "\n";
+                validOnText += list[i].ToString() + "\n";
             }
-            canBuildTip.text = limitturtle;
+            canBuildTip.text = validOnText;
 
             var cost = GetCost(idx);
             // Selection 0 shows no cost line.

@@ -63,7 +63,7 @@ namespace mPS
         public bool enableGravity;
 
         //流程记录
-        protected float _localImpulseTimel;
+        protected float _localImpulseTime;
         protected Vector3 declineVel;
         protected IVelocity _otherIVel;
         protected GameObject _otherCollider;
@@ -282,14 +282,14 @@ namespace mPS
         {
             // Starts a window of weak decay lasting default plus the externally added inhibit
             // time.
-            _localImpulseTimel = _defaultInhibitTime + _outerAddInhibitTime;
+            _localImpulseTime = _defaultInhibitTime + _outerAddInhibitTime;
         }
         protected void UpdateImpulseVel()
         {
             float _fixedDeltaTime = Time.fixedDeltaTime * timeRate;
-            if (_localImpulseTimel > 0)
+            if (_localImpulseTime > 0)
             {
-                _localImpulseTimel -= _fixedDeltaTime;
+                _localImpulseTime -= _fixedDeltaTime;
                 // During inhibition decay is scaled by 1e-5, so the impulse is effectively held.
                 declineVel = _ImpulseDeclineRate * 1e-5f * _fixedDeltaTime * _impulseVeclocity;	//当_impulseVeclocity.magnitude==0时，declineVel存在精度丢失问题
                 // Clamps to zero instead of reversing when the decrement exceeds the current
