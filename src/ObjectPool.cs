@@ -87,12 +87,11 @@ public class ObjectPool : IDisposable
         {
 
             obj = GameObject.Instantiate(prefab,pos,Quaternion.identity);
-            string newName = prefab.name.Replace("(Clone)", string.Empty);
-            obj.name = newName;
+            obj.name = prefab.name.Replace("(Clone)", string.Empty);
         }
         else
         {
-            obj = objectPool[prefab.name].Dequeue() as GameObject;
+            obj = objectPool[prefab.name].Dequeue();
         }
 
         // Position is set again so reused objects land at pos too.

@@ -233,18 +233,18 @@ namespace mGame
 
             selectedTip.text = isSelecting switch
             {
-                1 => "Bubble Generator",
-                2 => "Bubble Accelerator",
-                3 => "Bubble Jumper",
-                4 => "Bubble Burster",
+                (int)BuildingType.BubbleGenerater => "Bubble Generator",
+                (int)BuildingType.BubbleTranmitter => "Bubble Accelerator",
+                (int)BuildingType.BubbleJumper => "Bubble Jumper",
+                (int)BuildingType.BubbleBurster => "Bubble Burster",
                 _ => "None"
             };
             var list = isSelecting switch
             {
-                1 => bubbleGenType,
-                2 => bubbleTransType,
-                3 => bubbleJumperType,
-                4 => bubbleBursterType,
+                (int)BuildingType.BubbleGenerater => bubbleGenType,
+                (int)BuildingType.BubbleTranmitter => bubbleTransType,
+                (int)BuildingType.BubbleJumper => bubbleJumperType,
+                (int)BuildingType.BubbleBurster => bubbleBursterType,
                 _ => bubbleEmpty
             };
             var validOnText = "Valid On\n";
@@ -254,9 +254,8 @@ namespace mGame
             }
             canBuildTip.text = validOnText;
 
-            var cost = GetCost(idx);
             // Selection 0 shows no cost line.
-            selectedCost.text = idx > 0 ? "Cost:\t" + cost : string.Empty;
+            selectedCost.text = idx > 0 ? "Cost:\t" + GetCost(idx) : string.Empty;
         }
 
         public int GetCost(int idx)
@@ -546,8 +545,7 @@ namespace mGame
 
         public void ChangeBlockByType(Vector3 pos, Block oldB, Block newB)
         {
-            var idx = Convert(pos);
-            ChangeBlockByType(idx, oldB, newB);
+            ChangeBlockByType(Convert(pos), oldB, newB);
         }
 
         public void ChangeBlockByType(Vector2Int pos, Block oldB, Block newB)
