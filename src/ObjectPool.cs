@@ -105,25 +105,25 @@ public class ObjectPool : IDisposable
     /// <summary>
     /// Takes an instance (not the prefab) back into the pool, keyed by its current name.
     /// </summary>
-    public void PushObject(GameObject prefab)
+    public void PushObject(GameObject obj)
     {
-        string prefabName = prefab.name;
+        string objName = obj.name;
 
-        if (!objectPool.ContainsKey(prefabName))
+        if (!objectPool.ContainsKey(objName))
         {
-            objectPool.Add(prefabName, new Queue<GameObject>());
+            objectPool.Add(objName, new Queue<GameObject>());
         }
 
         // A second push of the same object only deactivates it, so it never sits in the queue
         // twice.
-        if (objectPool[prefabName].Contains(prefab))
+        if (objectPool[objName].Contains(obj))
         {
-            prefab.SetActive(false);
+            obj.SetActive(false);
             return;
         }
         
-        objectPool[prefabName].Enqueue(prefab);
-        prefab.SetActive(false);
+        objectPool[objName].Enqueue(obj);
+        obj.SetActive(false);
 
         if (pool == null)
         {
@@ -132,15 +132,15 @@ public class ObjectPool : IDisposable
 
         Transform poolObjRoot;
 
-        if (!objectPoolRoot.TryGetValue(prefab.name, out poolObjRoot))
+        if (!objectPoolRoot.TryGetValue(obj.name, out poolObjRoot))
         {
-            GameObject root = new GameObject(prefab.name + "Pool");
+            GameObject root = new GameObject(obj.name + "Pool");
             root.transform.SetParent(pool.transform);
             poolObjRoot = root.transform;
-            objectPoolRoot.Add(prefab.name, poolObjRoot);
+            objectPoolRoot.Add(obj.name, poolObjRoot);
         }
 
-        prefab.transform.SetParent(poolObjRoot);
+        obj.transform.SetParent(poolObjRoot);
     }
 
     public void ResetObjectPool()
